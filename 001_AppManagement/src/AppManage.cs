@@ -6,7 +6,6 @@ using System.Xml.Linq;
 using System.Reflection;
 
 using XmlManagement;
-using Util;
 using TagManagement;
 using IGroupCheckInterface;
 

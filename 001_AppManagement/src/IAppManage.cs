@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 
 using XmlManagement;
-using Util;
 using TagManagement;
 
 namespace AppManagement

@@ -168,8 +168,8 @@ namespace TagTagMemo
         /// <param name="displayMode">モード</param>
         public static void SetTagsModifiedDate(AppManagement.DisplayMode displayMode)
         {
-            // Every mode other than None shows the date.
-            if(displayMode == AppManagement.DisplayMode.None)
+            // Every mode other than Off shows the date.
+            if(displayMode == AppManagement.DisplayMode.Off)
             {
                 TagsHideModifiedDate();
             }

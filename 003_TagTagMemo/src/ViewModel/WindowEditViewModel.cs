@@ -8,8 +8,6 @@ using System.IO;
 using MakCraft.ViewModels;
 using System.Windows.Input;
 using static System.Windows.SystemParameters;
-using TagManagement.HyperLink;
-using TagTagMemo.Model;
 
 namespace TagTagMemo.ViewModel
 {

@@ -86,9 +86,9 @@ namespace TagTagMemo.ViewModel
 		{
 			get
 			{
-				// In LightOrFaint mode the hover colour is the background itself; in any other
+				// In Opacity mode the hover colour is the background itself; in any other
 				// mode it is the complementary colour.
-				if ((ownerWindow as IWindowTag).AppManage.GetMouseOverMode() == AppManagement.MouseOverMode.LightOrFaint)
+				if ((ownerWindow as IWindowTag).AppManage.GetMouseOverMode() == AppManagement.MouseOverMode.Opacity)
 				{ return BackgroundColorBrush; }
 				return ComplementaryColorBrush;
 			}
