@@ -378,8 +378,9 @@ namespace TagTagMemo.ViewModel
 
 				if (changed)
 				{
-					// 位置とモニター名を記録
-					App.TagManageInstance.TagPositionChange(tagId, WindowLeft, WindowTop, name);
+					// 位置とモニター名を記録（RecordingPosition と同じくモニターの作業領域からの相対座標）
+					Point point = MultiMonitorUtil.GetRelativePoint(new Rect(WindowLeft, WindowTop, WindowWidth, WindowHeight), name);
+					App.TagManageInstance.TagPositionChange(tagId, point.X, point.Y, name);
 				}
 			}
 		}
