@@ -45,8 +45,10 @@ namespace TagTagMemo
 
             Height = tag.PositionHeight;
             Width = tag.PositionWidth;
-            this.Top = tag.PositionY;
-            this.Left = tag.PositionX;
+            // The stored position is relative to its monitor; the view model has already turned
+            // it into the screen position.
+            this.Top = ViewModel.WindowTop;
+            this.Left = ViewModel.WindowLeft;
         }
         
         /// <summary>
