@@ -59,7 +59,7 @@ namespace TagTagMemo.ViewModel
         /// <summary>マウスオーバー時の色の選択肢</summary>
         public List<KeyValuePair<MouseOverMode, string>> MouseOverModes { get; } = new List<KeyValuePair<MouseOverMode, string>>()
         {
-            new KeyValuePair<MouseOverMode, string>(MouseOverMode.Opacity, "背景色"),
+            new KeyValuePair<MouseOverMode, string>(MouseOverMode.Opacity, "不透明な背景色"),
             new KeyValuePair<MouseOverMode, string>(MouseOverMode.ComplementaryColor, "補色"),
         };
 
