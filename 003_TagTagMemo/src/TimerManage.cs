@@ -164,6 +164,12 @@ namespace TagTagMemo
             // lock; listeners are raised outside it.
             lock (syncObject)
             {
+                // ロックを待つ間にキャンセルされた、または待機リストに戻された通知は、もう通知リストに
+                // 無いので何もしない（待機リストに戻ったものは、あとで張り直されたタイマーが通知する）
+                if (!dicSetTime.ContainsKey(e.Id))
+                {
+                    return;
+                }
                 RemoveDicItem(e.Id);
             }
 
@@ -175,16 +181,19 @@ namespace TagTagMemo
         }
 
         /// <summary>
-        /// This method takes no lock of its own; each CancelTimer call locks separately.
+        /// The lists are copied under the lock; each CancelTimer call then locks separately.
         /// </summary>
         internal static void CancelAllTimer()
         {
             // Keys are copied first because CancelTimer changes both dictionaries while promoting
-            // queued items.
+            // queued items, and under the lock because a timer callback may be changing them too.
             Dictionary<String, QueueTimer> _dicQueue = new();
-            foreach (var item in dicQueue)
+            lock (syncObject)
             {
-                _dicQueue.Add(item.Key, item.Value);
+                foreach (var item in dicQueue)
+                {
+                    _dicQueue.Add(item.Key, item.Value);
+                }
             }
             
             foreach (var item in _dicQueue)
@@ -193,9 +202,12 @@ namespace TagTagMemo
             }
 
             Dictionary<String, QueueTimer> _dicSetTime = new();
-            foreach (var item in dicSetTime)
+            lock (syncObject)
             {
-                _dicSetTime.Add(item.Key, item.Value);
+                foreach (var item in dicSetTime)
+                {
+                    _dicSetTime.Add(item.Key, item.Value);
+                }
             }
 
             foreach (var item in _dicSetTime)

@@ -124,6 +124,19 @@ namespace TagTagMemo.Tests
         }
 
         [Fact]
+        public void CallbackAfterCancel_IsIgnored()
+        {
+            // 発火したコールバックがロックを待つ間に、その通知がキャンセルされた場合
+            TimerManage.SetNotifyTime("a", t0);
+            TimerManage.SetNotifyTime("b", t0.AddHours(1));
+            TimerManage.CancelTimer("a");
+
+            Fire("a");
+            Assert.Equal("b|", State());
+            Assert.Empty(alarms);
+        }
+
+        [Fact]
         public void FarReminder_ArmsOnlyThe30DayPlaceholder_WhichIsNotReported()
         {
             var limit = DateTime.Today.AddDays(41);
