@@ -361,9 +361,17 @@ namespace TagTagMemo
                         {
                             WindowTagManage.TagsResetTopMost();   // 付箋のTopMostを再設定する（BaseWindow から 編集中の付箋へのフォーカスを付箋に戻す処理）
                         }
-                        // Blocks the calling thread for the interval in seconds; 1.5 gives 1500
-                        // ms, and any fraction of a millisecond is dropped.
-                        System.Threading.Thread.Sleep((int)(interval * 1000.0));
+                        // 表示間隔の秒数だけ待つ。待つ間もメッセージを処理するので、付箋は描画され操作もできる
+                        var frame = new DispatcherFrame();
+                        var timer = new DispatcherTimer { Interval = TimeSpan.FromSeconds(interval) };
+                        timer.Tick += (s, e) => { timer.Stop(); frame.Continue = false; };
+                        timer.Start();
+                        Dispatcher.PushFrame(frame);
+                        // 待つ間にアプリが終了したときは、巡回をやめる（後始末は OnExit で済んでいる）
+                        if (Current.Dispatcher.HasShutdownStarted)
+                        {
+                            throw new OperationCanceledException();
+                        }
                     }
                 });
             }
@@ -371,8 +379,12 @@ namespace TagTagMemo
             {
                 MessageBox.Show("編集中の付箋があるため、付箋を閉じることができませんでした。", "TagTagMemo - 付箋を閉じることができません", MessageBoxButton.OK, MessageBoxImage.Warning);
             }
-            // Runs after a normal finish and after a stop alike, so the view always returns to the
-            // group that was selected.
+            catch (OperationCanceledException)
+            {
+                return;
+            }
+            // Runs after a normal finish and after a stop by an edited note alike, so the view
+            // returns to the group that was selected.
             App.PasteTags(selGroupId);
         }
 
