@@ -724,8 +724,8 @@ namespace TagTagMemo.ViewModel
                 }
             }
 
-            //通知時刻の設定をタイマーに反映
-            if (IsNotifyDate && originalNotifyTime == DateTime.MinValue)
+            //通知時刻の設定をタイマーに反映（新しい付箋はタイマーが無いので、元の付箋の通知時刻にかかわらず登録する）
+            if (IsNotifyDate && (originalNotifyTime == DateTime.MinValue || !IsUpdate))
             {
                 TimerManage.SetNotifyTime(tag.Id, tag.NotifyTime);
             }
