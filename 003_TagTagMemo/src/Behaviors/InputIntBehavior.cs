@@ -83,11 +83,12 @@ namespace TagTagMemo.Behaviors
             if (!int.TryParse(textBox.Text, out value))
             { return; }
 
-            // TextBoxに表示されている桁数がDisplayDigit未満の場合
-            if (textBox.Text.Length < DisplayDigits)
+            // TextBoxに表示されている桁数（符号は数えない）がDisplayDigit未満の場合
+            int length = textBox.Text.TrimStart('-', '+').Length;
+            if (length < DisplayDigits)
             {
                 // 何桁が足りないか
-                int dg = DisplayDigits - textBox.Text.Length;
+                int dg = DisplayDigits - length;
 
                 // 足りない数値 + 表示数値
                 string addYouso = textBox.Text;
