@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Xml;
 using System.Xml.Linq;
 using System.Reflection;
 
@@ -38,21 +40,21 @@ namespace AppManagement
 
         /// <summary>
         /// Returns -1 when the file version is older than dataVersion, 1 when it is newer and 0
-        /// when they are equal. Throws InvalidOperationException when the version attribute will
-        /// not parse as a float.
+        /// when they are equal. Throws InvalidOperationException when the version attribute is
+        /// missing or will not parse as a float. Both versions are read in the invariant culture.
         /// </summary>
         public int CheckVersion()
         {
             int result = 0;
             float fileVersion;
 
-            if (!float.TryParse(((string)XmlDocument.Elements("付箋設定データ").Attributes("version").FirstOrDefault()).ToString(), out fileVersion))
+            if (!float.TryParse((string)XmlDocument.Elements("付箋設定データ").Attributes("version").FirstOrDefault(), NumberStyles.Float, CultureInfo.InvariantCulture, out fileVersion))
             {
                 //バージョン情報が取得できないエラー
                 throw new InvalidOperationException();
             }
 
-            float iniVersion = float.Parse(dataVersion);
+            float iniVersion = float.Parse(dataVersion, CultureInfo.InvariantCulture);
 
             // Both versions are compared as floats, so "2" and "2.0" count as the same version.
             if (fileVersion != iniVersion)
@@ -333,7 +335,7 @@ namespace AppManagement
             var xml2 = GetElements("付箋設定データ", "グループ定義").First();
 
             int.TryParse((string)xml2.Attribute("表示グループ"), out tempSelectedGroup);
-            float.TryParse((string)xml2.Attribute("表示間隔"), out tempInterval);
+            float.TryParse((string)xml2.Attribute("表示間隔"), NumberStyles.Float, CultureInfo.InvariantCulture, out tempInterval);
             // A missing or unparsable interval, or one of 0, becomes 10.
             if (tempInterval == 0)
             {
@@ -390,7 +392,8 @@ namespace AppManagement
 
         public void SetIntervalTime(float intervalTime)
         {
-            GetElements("付箋設定データ", "グループ定義").First().Attribute("表示間隔").Value = intervalTime.ToString();
+            // 読み出し（XML の変換）と同じく、カルチャに依らない形式で書く
+            GetElements("付箋設定データ", "グループ定義").First().Attribute("表示間隔").Value = XmlConvert.ToString(intervalTime);
             XmlWrite(fileName);
         }
 

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using System.Xml;
 using System.Xml.Linq;
@@ -70,19 +71,19 @@ namespace TagManagement
 		{
 			int result = 0;
 			float version;
-			// The version attribute is read as text and parsed as a float, so "3.0" compares as 3;
-			// a missing or non-numeric attribute throws InvalidOperationException rather than
-			// returning a result.
-			if (float.TryParse(((string)((XDocument)this.XmlDocument).Elements("付箋データ").Attributes("version").FirstOrDefault()).ToString() , out version) == false)
+			// The version attribute is read as text and parsed as a float in the invariant culture,
+			// so "3.0" compares as 3; a missing or non-numeric attribute throws
+			// InvalidOperationException rather than returning a result.
+			if (float.TryParse((string)((XDocument)this.XmlDocument).Elements("付箋データ").Attributes("version").FirstOrDefault(), NumberStyles.Float, CultureInfo.InvariantCulture, out version) == false)
 			{
 				throw new InvalidOperationException();
 			}
 
 			// Returns -1 when the file is older than dataVersion, 1 when newer and 0 when equal,
 			// so callers can decide whether CheckFormat must upgrade the file.
-			if (version != float.Parse(dataVersion))
+			if (version != float.Parse(dataVersion, CultureInfo.InvariantCulture))
 			{
-				if (version < float.Parse(dataVersion))
+				if (version < float.Parse(dataVersion, CultureInfo.InvariantCulture))
 				{
 					result = -1;
 				}
@@ -379,8 +380,8 @@ namespace TagManagement
 				}
 				// Only these attributes are edited in place and the whole file is rewritten,
 				// leaving the rest of the note untouched.
-				tag.First().Element("表示情報").Attribute("Width").Value = width.ToString();
-				tag.First().Element("表示情報").Attribute("Height").Value = height.ToString();
+				tag.First().Element("表示情報").Attribute("Width").Value = XmlConvert.ToString(width);
+				tag.First().Element("表示情報").Attribute("Height").Value = XmlConvert.ToString(height);
 
 				this.XmlWrite(fileName);
 			}
@@ -401,8 +402,8 @@ namespace TagManagement
 					throw new InvalidOperationException();
 				}
 				tag.First().Element("表示情報").Attribute("モニター名").Value = monitorName;
-				tag.First().Element("表示情報").Attribute("X").Value = positionX.ToString();
-				tag.First().Element("表示情報").Attribute("Y").Value = positionY.ToString();
+				tag.First().Element("表示情報").Attribute("X").Value = XmlConvert.ToString(positionX);
+				tag.First().Element("表示情報").Attribute("Y").Value = XmlConvert.ToString(positionY);
 
 				this.XmlWrite(fileName);
 			}
@@ -422,7 +423,7 @@ namespace TagManagement
 				{
 					throw new InvalidOperationException();
 				}
-				tag.First().Element("表示情報").Attribute("透明度").Value = opacity.ToString();
+				tag.First().Element("表示情報").Attribute("透明度").Value = XmlConvert.ToString(opacity);
 
 				this.XmlWrite(fileName);
 			}
@@ -442,7 +443,7 @@ namespace TagManagement
 				{
 					throw new InvalidOperationException();
 				}
-				tag.First().Element("記述").Attribute("文字色透明度").Value = opacity.ToString();
+				tag.First().Element("記述").Attribute("文字色透明度").Value = XmlConvert.ToString(opacity);
 
 				this.XmlWrite(fileName);
 			}
@@ -533,15 +534,15 @@ namespace TagManagement
 							{
 								monitorName = (string)x.Element("表示情報").Attribute("モニター名") ?? string.Empty;
 
-                                double.TryParse((string)x.Element("表示情報").Attribute("X"), out positionX);
-                                double.TryParse((string)x.Element("表示情報").Attribute("Y"), out positionY);
+                                double.TryParse((string)x.Element("表示情報").Attribute("X"), NumberStyles.Float, CultureInfo.InvariantCulture, out positionX);
+                                double.TryParse((string)x.Element("表示情報").Attribute("Y"), NumberStyles.Float, CultureInfo.InvariantCulture, out positionY);
                                 // TryParse sets its out value to 0 on failure, so the defaults
                                 // must be restored explicitly; X and Y can stay 0.
-                                if (double.TryParse((string)x.Element("表示情報").Attribute("Width"), out positionWidth) == false)
+                                if (double.TryParse((string)x.Element("表示情報").Attribute("Width"), NumberStyles.Float, CultureInfo.InvariantCulture, out positionWidth) == false)
                                 {
                                     positionWidth = 100;
                                 }
-                                if (double.TryParse((string)x.Element("表示情報").Attribute("Height"), out positionHeight) == false)
+                                if (double.TryParse((string)x.Element("表示情報").Attribute("Height"), NumberStyles.Float, CultureInfo.InvariantCulture, out positionHeight) == false)
                                 {
                                     positionHeight = 20;
                                 }
@@ -563,7 +564,7 @@ namespace TagManagement
 								}
 								
 								bool.TryParse((string)x.Element("表示情報").Attribute("角を丸める"), out isRoundCorner);
-								if (double.TryParse((string)x.Element("表示情報").Attribute("透明度"), out opacity) == false)
+								if (double.TryParse((string)x.Element("表示情報").Attribute("透明度"), NumberStyles.Float, CultureInfo.InvariantCulture, out opacity) == false)
 								{
 										opacity = 1;
 								}
@@ -672,7 +673,7 @@ namespace TagManagement
 											textFont = "MS UI Gothic";
 										}
 								}
-								if (double.TryParse((string)x.Element("記述").Attribute("フォントサイズ") ?? "9", out textFontSize) == false)
+								if (double.TryParse((string)x.Element("記述").Attribute("フォントサイズ") ?? "9", NumberStyles.Float, CultureInfo.InvariantCulture, out textFontSize) == false)
 								{
 									textFontSize = 9;
 								}
@@ -692,7 +693,7 @@ namespace TagManagement
 								bool.TryParse((string)x.Element("記述").Attribute("下線表示"), out isTextUnderLine);
 								bool.TryParse((string)x.Element("記述").Attribute("消し線表示"), out isTextStrikeout);
 
-								if (double.TryParse((string)x.Element("記述").Attribute("文字色透明度"), out textOpacity) == false)
+								if (double.TryParse((string)x.Element("記述").Attribute("文字色透明度"), NumberStyles.Float, CultureInfo.InvariantCulture, out textOpacity) == false)
 								{
 									textOpacity = 1;
 								}

@@ -87,6 +87,23 @@ namespace TagTagMemo.Tests
         }
 
         [Fact]
+        public void IntervalTime_UnderCommaDecimalCulture_SurvivesRestart()
+        {
+            CommaCulture.Run(() =>
+            {
+                App().CheckFormat();
+                App().SetIntervalTime(2.5f);
+                Assert.Equal(2.5f, App().GetIntervalTime());
+
+                // 起動時と同じ順に確認と整合性チェックを通す
+                var again = App();
+                Assert.Equal(0, again.CheckVersion());
+                again.CheckFormat();
+                Assert.Equal(2.5f, App().GetIntervalTime());
+            });
+        }
+
+        [Fact]
         public void SetMode_OutsideEnum_ThrowsArgumentException()
         {
             var app = App();

@@ -67,6 +67,26 @@ namespace TagTagMemo.Tests
         }
 
         [Fact]
+        public void PartialUpdates_UnderCommaDecimalCulture_AreReadBack()
+        {
+            CommaCulture.Run(() =>
+            {
+                var a = Notes.Make("a");
+                Reopen().AddData(a);
+                Reopen().TagSizeChange("a", 321.5, 123.25);
+                Reopen().TagPositionChange("a", -40.5, 55.5, "DISPLAY2");
+                Reopen().SetTagOpacity("a", 0.4);
+                Reopen().SetTagTextOpacity("a", 0.6);
+
+                a.PositionWidth = 321.5; a.PositionHeight = 123.25;
+                a.PositionX = -40.5; a.PositionY = 55.5; a.MonitorName = "DISPLAY2";
+                a.Opacity = 0.4; a.TextOpacity = 0.6;
+                Assert.Equal(Notes.Dump(a), Notes.Dump(Reopen().GetData("a")));
+                Assert.Equal(0, Reopen().CheckVersion());
+            });
+        }
+
+        [Fact]
         public void GetBelongDatas_ReturnsOnlyThatGroup()
         {
             var store = Reopen();

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using TagManagement;
@@ -20,6 +21,20 @@ namespace TagTagMemo.Tests
             System.IO.File.Delete(File("ApData.xml"));
             System.IO.File.Delete(File("TagTagMemo.xml"));
             if (Directory.Exists(Path)) Directory.Delete(Path, true);
+        }
+    }
+
+    /// <summary>小数点がコンマで、桁区切りがピリオドでないカルチャ（fr-FR と同じ区切り）で動かす</summary>
+    internal static class CommaCulture
+    {
+        public static void Run(Action action)
+        {
+            var saved = CultureInfo.CurrentCulture;
+            var comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+            comma.NumberFormat.NumberDecimalSeparator = ",";
+            comma.NumberFormat.NumberGroupSeparator = "\u00A0";
+            CultureInfo.CurrentCulture = comma;
+            try { action(); } finally { CultureInfo.CurrentCulture = saved; }
         }
     }
 
