@@ -75,9 +75,8 @@ namespace XmlManagement
         /// </summary>
         /// <param name="fileName">ファイルネーム</param>
         public void XmlRestore(string fileName) {
-            XmlDocument = null;
-            // If Load throws, XmlDocument stays null, so later calls that use it will fail until a
-            // document is loaded again.
+            // If Load throws, XmlDocument keeps the document loaded before, so the current data
+            // stays usable.
             XmlDocument = XDocument.Load(fileName);
         }
 
