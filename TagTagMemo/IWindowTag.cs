@@ -9,7 +9,7 @@ namespace TagTagMemo
 	public interface IWindowTag : IWindow
 	{
 		ViewModel.WindowTagViewModel ViewModel { get; }
-		IMutiMonitorUtil MultiMonitorUtil { get; }
+		IMultiMonitorUtil MultiMonitorUtil { get; }
 		void Flash();
 		/// <summary>
 		/// Used to build the complementary brush each time the background brush changes.

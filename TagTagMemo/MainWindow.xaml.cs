@@ -18,7 +18,7 @@ namespace TagTagMemo
         private System.Windows.Forms.ToolStripMenuItem changeGroupMenuItem;
 
         /// <summary>複数モニタユーティリティ</summary>
-        public IMutiMonitorUtil MultiMonitorUtil { get; } = new MultiMonitorUtil();
+        public IMultiMonitorUtil MultiMonitorUtil { get; } = new MultiMonitorUtil();
 
         public MainWindow()
         {

@@ -72,7 +72,7 @@ namespace TagTagMemo
         /// <summary>
         /// 複数モニタユーティリティ
         /// </summary>
-        public TagTagMemo.Utils.IMutiMonitorUtil MultiMonitorUtil
+        public TagTagMemo.Utils.IMultiMonitorUtil MultiMonitorUtil
         {
             get { return App.BaseWindow.MultiMonitorUtil; }
         }
@@ -175,8 +175,8 @@ namespace TagTagMemo
 
                         // アニメーション作成 （異なる透過変化）
                         DoubleAnimation animationOpacity = new DoubleAnimation(
-                            this.ViewModel.SelectBackgroudOpacity,
-                            1 - this.ViewModel.SelectBackgroudOpacity,
+                            this.ViewModel.SelectBackgroundOpacity,
+                            1 - this.ViewModel.SelectBackgroundOpacity,
                             TimeSpan.FromSeconds(0.5),
                             FillBehavior.Stop);
                         // Two iterations with AutoReverse give two full out-and-back pulses of 0.5

@@ -56,14 +56,14 @@ namespace TagTagMemo
         public static List<IWindowTag> GetWindowTags()
         {
             // A new list each call, so callers can iterate it while windows are added or removed.
-            var resutl = new List<IWindowTag>();
+            var result = new List<IWindowTag>();
 
             foreach (var item in dicWindowTag)
             {
-                resutl.Add(item.Value);
+                result.Add(item.Value);
             }
 
-            return resutl;
+            return result;
         }
 
         /// <summary>

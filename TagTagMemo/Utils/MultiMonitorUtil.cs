@@ -7,7 +7,7 @@ namespace TagTagMemo.Utils
     /// <summary>
     /// 複数モニタユーティリティ（Screen の DeviceName をモニタ名、WorkingArea を作業領域とする）
     /// </summary>
-    public class MultiMonitorUtil : IMutiMonitorUtil
+    public class MultiMonitorUtil : IMultiMonitorUtil
     {
         public bool IsInRange(Rect rect)
         {
@@ -32,7 +32,7 @@ namespace TagTagMemo.Utils
             return new Point(rect.Left + workArea.Left, rect.Top + workArea.Top);
         }
 
-        public string GetMoniterNameCenterPosition(Rect rect)
+        public string GetMonitorNameCenterPosition(Rect rect)
         {
             var center = new Point(rect.Left + rect.Width / 2, rect.Top + rect.Height / 2);
             return findMonitorName(s => toRect(s.WorkingArea).Contains(center));

@@ -585,11 +585,7 @@ namespace TagTagMemo.ViewModel
         }
 
         double selectBackgroundOpacity;
-        /// <summary>
-        /// The property name is used as it stands in the change notification, so bindings must use
-        /// this exact spelling.
-        /// </summary>
-        public double SelectBackgroudOpacity
+        public double SelectBackgroundOpacity
         {
             get
             {
@@ -598,7 +594,7 @@ namespace TagTagMemo.ViewModel
             set
             {
                 selectBackgroundOpacity = value;
-                RaisePropertyChanged(() => SelectBackgroudOpacity);
+                RaisePropertyChanged(() => SelectBackgroundOpacity);
             }
         }
 

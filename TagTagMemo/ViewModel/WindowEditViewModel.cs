@@ -365,14 +365,14 @@ namespace TagTagMemo.ViewModel
         {
             get
             {
-                if (fontChangeComamnd == null)
+                if (fontChangeCommand == null)
                 {
-                    fontChangeComamnd = new RelayCommand(fontChangeCommandExecute);
+                    fontChangeCommand = new RelayCommand(fontChangeCommandExecute);
                 }
-                return fontChangeComamnd;
+                return fontChangeCommand;
             }
         }
-        private ICommand fontChangeComamnd;
+        private ICommand fontChangeCommand;
 
         //--背景色変更-----------------------------------
 
@@ -462,17 +462,17 @@ namespace TagTagMemo.ViewModel
         {
             get
             {
-                if (setNotifyTimeComamnd == null)
+                if (setNotifyTimeCommand == null)
                 {
-                    setNotifyTimeComamnd = new RelayCommand(setNotifyTimeCommandExecute);
+                    setNotifyTimeCommand = new RelayCommand(setNotifyTimeCommandExecute);
                 }
-                return setNotifyTimeComamnd;
+                return setNotifyTimeCommand;
             }
         }
-        private ICommand setNotifyTimeComamnd;
+        private ICommand setNotifyTimeCommand;
 
         //--サウンドテスト再生-----------------------------------
-        private void testPlayComamndExecute()
+        private void testPlayCommandExecute()
         {
             // The empty check comes before the file check so a missing choice and a missing file
             // get separate messages.
@@ -507,20 +507,20 @@ namespace TagTagMemo.ViewModel
         /// Test play is allowed only when the file button is enabled, i.e. reminder set and sound
         /// on.
         /// </summary>
-        private bool testPlayComamndCanExecute { get => IsTimerSoundFileEnable; }
+        private bool testPlayCommandCanExecute { get => IsTimerSoundFileEnable; }
 
-        public ICommand TestPlayComamnd
+        public ICommand TestPlayCommand
         {
             get
             {
-                if (testPlayComamnd == null)
+                if (testPlayCommand == null)
                 {
-                    testPlayComamnd = new RelayCommand(testPlayComamndExecute, param => testPlayComamndCanExecute);
+                    testPlayCommand = new RelayCommand(testPlayCommandExecute, param => testPlayCommandCanExecute);
                 }
-                return testPlayComamnd;
+                return testPlayCommand;
             }
         }
-        private ICommand testPlayComamnd;
+        private ICommand testPlayCommand;
 
         private void setSoundFileCommandExecute()
         {
@@ -559,14 +559,14 @@ namespace TagTagMemo.ViewModel
         {
             get
             {
-                if (setSoundFileComamnd == null)
+                if (setSoundFileCommand == null)
                 {
-                    setSoundFileComamnd = new RelayCommand(setSoundFileCommandExecute);
+                    setSoundFileCommand = new RelayCommand(setSoundFileCommandExecute);
                 }
-                return setSoundFileComamnd;
+                return setSoundFileCommand;
             }
         }
-        private ICommand setSoundFileComamnd;
+        private ICommand setSoundFileCommand;
 
         //--OKボタン-----------------------------------
 
@@ -644,7 +644,7 @@ namespace TagTagMemo.ViewModel
             tag.BackColor = BackgroundColorString;
 
             tag.IsRoundCorner = IsRectRadius;
-            tag.Opacity = SelectBackgroudOpacity;
+            tag.Opacity = SelectBackgroundOpacity;
             tag.TopMost = TopMost;
             // Stored as MinValue when the reminder is off, matching the "no reminder" value used
             // throughout.
@@ -852,7 +852,7 @@ namespace TagTagMemo.ViewModel
             SelectedGroupId = tag.Classification;
             BackgroundColorString = tag.BackColor;
             IsRectRadius = tag.IsRoundCorner;
-            SelectBackgroudOpacity = tag.Opacity;
+            SelectBackgroundOpacity = tag.Opacity;
             TopMost = tag.TopMost;
 
 

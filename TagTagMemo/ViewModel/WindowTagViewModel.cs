@@ -48,7 +48,7 @@ namespace TagTagMemo.ViewModel
 
 		private double modifiedDateDisplayOpacity;
 
-		private IMutiMonitorUtil MultiMonitorUtil
+		private IMultiMonitorUtil MultiMonitorUtil
 		{
 			// Relies on ownerWindow being the IWindowTag passed to the constructor; any other
 			// window type makes the cast null.
@@ -246,7 +246,7 @@ namespace TagTagMemo.ViewModel
 		public ICommand NewTagCommand =>
 			newTagCommand ?? (newTagCommand = new RelayCommand(() => newTagCommandExecute()));
 
-		private void showWindowOrderComamndExecute()
+		private void showWindowOrderCommandExecute()
 		{
 			// Only one order window is used: an existing one is brought to the front instead of
 			// opening another.
@@ -259,9 +259,9 @@ namespace TagTagMemo.ViewModel
 			}
 		}
 
-		private ICommand showWindowOrderComamnd;
-		public ICommand ShowWindowOrderComamnd =>
-			showWindowOrderComamnd ?? (showWindowOrderComamnd = new RelayCommand(() => showWindowOrderComamndExecute()));
+		private ICommand showWindowOrderCommand;
+		public ICommand ShowWindowOrderCommand =>
+			showWindowOrderCommand ?? (showWindowOrderCommand = new RelayCommand(() => showWindowOrderCommandExecute()));
 
 		private void itemDeleteCommandExecute()
 		{ DeleteTag(); }
@@ -330,7 +330,7 @@ namespace TagTagMemo.ViewModel
 		{
 			// Background and text always get the same opacity, both on screen and in the stored
 			// data.
-			SelectBackgroudOpacity = opacity;
+			SelectBackgroundOpacity = opacity;
 			SelectForegroundOpacity = opacity;
 
 			// データにセット
@@ -512,7 +512,7 @@ namespace TagTagMemo.ViewModel
 			BackgroundColorString = tag.BackColor;
 
 			// 背景透過度
-			SelectBackgroudOpacity = tag.Opacity;
+			SelectBackgroundOpacity = tag.Opacity;
 
 			// フォント
 			SelectFontName = tag.TextFont;
@@ -590,7 +590,7 @@ namespace TagTagMemo.ViewModel
 		private string getMonitorName(Rect rect)
 		{
 			// Windowの配置領域
-			string name = MultiMonitorUtil.GetMoniterNameCenterPosition(rect);
+			string name = MultiMonitorUtil.GetMonitorNameCenterPosition(rect);
 			// An empty string means no match. The lookup tries the monitor under the centre, then
 			// one containing the whole rect, then the primary monitor.
 			if (name == string.Empty)

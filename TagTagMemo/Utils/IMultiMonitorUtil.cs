@@ -5,7 +5,7 @@ namespace TagTagMemo.Utils
     /// <summary>
     /// 複数モニタ環境での付箋の位置計算（WindowTagViewModel が使用）
     /// </summary>
-    public interface IMutiMonitorUtil
+    public interface IMultiMonitorUtil
     {
         /// <summary>いずれかのモニタの作業領域に全体が収まっていれば true</summary>
         bool IsInRange(Rect rect);
@@ -20,7 +20,7 @@ namespace TagTagMemo.Utils
         Point GetDisplayPosition(Rect rect, string monitorName);
 
         /// <summary>中心点があるモニタ名。無ければ string.Empty</summary>
-        string GetMoniterNameCenterPosition(Rect rect);
+        string GetMonitorNameCenterPosition(Rect rect);
 
         /// <summary>全体が作業領域に収まるモニタ名。無ければ string.Empty</summary>
         string GetInRangeMonitorName(Rect rect);
