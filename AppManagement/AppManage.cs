@@ -125,9 +125,9 @@ namespace AppManagement
         /// </summary>
         internal int getNotUsedMinNumber()
         {
-            var num = XmlDocument.Root.Element("グループ定義").Elements("グループ").Select(x => (int)x.Attribute("ID")).Max();
-            var result = num + 1;
-            for (int i = 0; i < num; i++)
+            var maxId = XmlDocument.Root.Element("グループ定義").Elements("グループ").Select(x => (int)x.Attribute("ID")).Max();
+            var result = maxId + 1;
+            for (int i = 0; i < maxId; i++)
             {
                 if (XmlDocument.Root.Element("グループ定義").Elements().Where(x => (int)x.Attribute("ID") == i).Count() == 0)
                 {

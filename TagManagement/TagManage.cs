@@ -31,11 +31,11 @@ namespace TagManagement
 		private static readonly object syncObject = new object();
 
 		/// <summary>ID用テンポラリ</summary>
-		static int num = 0;
-        internal static int Num
+		static int serialNumber = 0;
+        internal static int SerialNumber
         {
-            get { return TagManage.num; }
-            set { TagManage.num = value; }
+            get { return TagManage.serialNumber; }
+            set { TagManage.serialNumber = value; }
         }
 
 
@@ -101,11 +101,11 @@ namespace TagManagement
 			// The counter wraps to 0 after 2000000000, which still fits the ten digits of "D10",
 			// so every ID has the same length: 18 timestamp digits plus 10 counter digits, 28
 			// characters in all.
-			num = ( num < 2000000000 ) ? num + 1 : 0 ;
+			serialNumber = ( serialNumber < 2000000000 ) ? serialNumber + 1 : 0 ;
 			// The counter separates IDs made within the same ten-thousandth of a second; after a
 			// wrap, two calls in the same tick could only collide if 2000000001 IDs were made in
 			// between.
-			return System.DateTime.Now.ToString("yyyyMMddHHmmssffff") + num.ToString("D10");
+			return System.DateTime.Now.ToString("yyyyMMddHHmmssffff") + serialNumber.ToString("D10");
 		}
 
 		/// <summary>XMLドキュメントから付箋情報を作成する</summary>

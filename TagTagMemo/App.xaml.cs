@@ -147,16 +147,16 @@ namespace TagTagMemo
             // Cleared first, before the sound and any modal message box, so this reminder is
             // already used up while they wait for the user.
             TagManageInstance.VoidNotifyTime(e.Id); // 付箋の通知時間をクリアする
-            string f = TagManageInstance.GetNotifySoundFile(e.Id);
+            string soundFileName = TagManageInstance.GetNotifySoundFile(e.Id);
             // An empty string means the note has no sound file.
-            if (f != "")
+            if (soundFileName != "")
             {
-                System.Media.SoundPlayer p = new System.Media.SoundPlayer(f);
+                System.Media.SoundPlayer soundPlayer = new System.Media.SoundPlayer(soundFileName);
                 try
                 {
                     // Loading happens here, so a missing or malformed file is reported per note;
                     // any other exception reaches the dispatcher handler and ends the app.
-                    p.Play();
+                    soundPlayer.Play();
                 }
                 catch (System.InvalidOperationException)
                 {
@@ -171,18 +171,18 @@ namespace TagTagMemo
             // note has its popup turned off.
             if (TagManageInstance.IsNotifyTimePopup(e.Id) || e.IsPastTimes)
             {
-                Tag t = TagManageInstance.GetData(e.Id);
-                string g = "";
+                Tag tag = TagManageInstance.GetData(e.Id);
+                string message = "";
                 if (e.IsPastTimes)
                 {
-                    g = "停止中に指定された通知時間を経過していました。付箋のメモ内容「";
+                    message = "停止中に指定された通知時間を経過していました。付箋のメモ内容「";
                 }
                 else
                 {
-                    g = "通知時間になりました。付箋のメモ内容「";
+                    message = "通知時間になりました。付箋のメモ内容「";
                 }
-                g += t.TextData + "」";
-                MessageBox.Show(g, "TagTagMemo - タイマー通知", MessageBoxButton.OK, MessageBoxImage.Information);
+                message += tag.TextData + "」";
+                MessageBox.Show(message, "TagTagMemo - タイマー通知", MessageBoxButton.OK, MessageBoxImage.Information);
             }
             // The flash happens whether or not a sound or message was given.
             WindowTagManage.TagFlash(e.Id); // 通知時間

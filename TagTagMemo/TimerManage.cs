@@ -58,7 +58,7 @@ namespace TagTagMemo
         internal static void SetNotifyTime(String id, DateTime notifyTime)
         {
             // 30日アラーム通知前の序数日
-            var num30dAppr = DateTime.Today.AddDays(41);
+            var limitDate = DateTime.Today.AddDays(41);
 
             lock (syncObject)
             {
@@ -69,7 +69,7 @@ namespace TagTagMemo
                     // The cutoff is 41 days from midnight today, while the placeholder fires 30
                     // days from now, so reminders up to about 11 days past the placeholder still
                     // get a direct timer.
-                    if (notifyTime < num30dAppr)
+                    if (notifyTime < limitDate)
                     {
                         var doTimer = DoTimerGenerate(id);
                         doTimer.SetTimer(notifyTime);

@@ -83,7 +83,7 @@ namespace TagTagMemo
         public static bool CloseWindows()
         {
             // タグ情報の編集中フラグを立てている、ウインドウが無い事を確認
-            if (!isEdittingWindowTags())
+            if (!hasNoEdittingWindowTags())
             {
                 // Nothing is closed if even one note is being edited; the caller sees false.
                 return false;
@@ -108,15 +108,14 @@ namespace TagTagMemo
         }
         
         /// <summary>
-        /// タグウインドウが編集中か
+        /// 編集中のタグウインドウが無いか
         /// </summary>
         /// <returns>判定結果</returns>
-        internal static bool isEdittingWindowTags()
+        internal static bool hasNoEdittingWindowTags()
         {
             // 1つ以上の編集中のウインドウが存在する場合
             bool result = true;
-            // True means no note is being edited, despite the name; an empty registry returns
-            // true.
+            // An empty registry returns true.
             foreach (var k in dicWindowTag)
             {
                 if (k.Value.ViewModel.IsEditting)
