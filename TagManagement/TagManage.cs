@@ -74,7 +74,7 @@ namespace TagManagement
 			// The version attribute is read as text and parsed as a float in the invariant culture,
 			// so "3.0" compares as 3; a missing or non-numeric attribute throws
 			// InvalidOperationException rather than returning a result.
-			if (float.TryParse((string)((XDocument)this.XmlDocument).Elements("付箋データ").Attributes("version").FirstOrDefault(), NumberStyles.Float, CultureInfo.InvariantCulture, out version) == false)
+			if (float.TryParse((string)this.XmlDocument.Elements("付箋データ").Attributes("version").FirstOrDefault(), NumberStyles.Float, CultureInfo.InvariantCulture, out version) == false)
 			{
 				throw new InvalidOperationException();
 			}
@@ -360,7 +360,7 @@ namespace TagManagement
 								.Where(x => (string)x.Attribute("ID") == id);
 			lock (syncObject)
 			{
-				return tag.Count() != 0 ? true : false;
+				return tag.Count() != 0;
 			}
 		}
 
@@ -814,7 +814,7 @@ namespace TagManagement
 			{
 				return this.GetElements("付箋データ", "付箋")
 							.Where(x => (int)x.Attribute("所属") == groupId)
-							.Count() != 0 ? true : false;
+							.Count() != 0;
 			}
 		}
 
@@ -829,7 +829,6 @@ namespace TagManagement
 			List<KeyValuePair<string, DateTime>> tagNotifies = new List<KeyValuePair<string, DateTime>>();
 			foreach (var data in
 					this.GetElements("付箋データ", "付箋")
-								.Select( x => x)
 								.Where(p => p.Element("タイマー").Value != lowValue.Value)
 								.Select(s => new {id = (string)s.Attribute("ID"), dateTime = DateTime.Parse(s.Element("タイマー").Value)})
 					)

@@ -112,7 +112,7 @@ namespace TagTagMemo
 
                         // 1.通知日付が通知リストに含まれている
                         if (notifyTime <= minDate && notifyTime.AddSeconds(LimitTime) >= minDate ||
-                        notifyTime > minDate && notifyTime <= minDate.AddSeconds(Convert.ToDouble(LimitTime)))
+                        notifyTime > minDate && notifyTime <= minDate.AddSeconds(LimitTime))
                         {
                             var doTimer = DoTimerGenerate(id);
                             doTimer.SetTimer(notifyTime);
@@ -278,8 +278,7 @@ namespace TagTagMemo
                     {
                         _dicQueue.Add(itemQueue.Key, itemQueue.Value);
                     }
-                    var firstDate = _dicQueue.Min(n => n.Value.NotifyTime);
-                    var firstDateItem = _dicQueue.Where(n => n.Value.NotifyTime <= firstDate.AddSeconds(LimitTime));
+                    var firstDateItem = _dicQueue.Where(n => n.Value.NotifyTime <= minDate.AddSeconds(LimitTime));
                     foreach (var item in firstDateItem)
                     {
                         // 通知リストに新規登録

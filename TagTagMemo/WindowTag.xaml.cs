@@ -231,7 +231,7 @@ namespace TagTagMemo
             {
                 // max+min is at most 510, and every sum minus a channel lies between min and max,
                 // so the byte cast never wraps.
-                int sum = lstColor.Max() + lstColor.Min();
+                int sum = max + min;
 
                 result = System.Windows.Media.Color.FromRgb(
                     (byte)(sum - color.R),

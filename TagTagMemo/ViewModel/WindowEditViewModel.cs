@@ -352,7 +352,6 @@ namespace TagTagMemo.ViewModel
                 SelectUnderLine = f.Underline;
                 SelectFontSize = f.Size;
                 SelectFontName = f.FontFamily.Name;
-                SelectFontSize = f.Size;
                 IsSelectBold = f.Bold;
                 IsSelectItalic = f.Italic;
             }
@@ -861,8 +860,8 @@ namespace TagTagMemo.ViewModel
             SelectUnderLine = tag.IsTextUnderLine;
             SelectFontSize = tag.TextFontSize;
             // Any weight or style other than "Normal" counts as bold or italic.
-            IsSelectBold = tag.TextFontWeight != "Normal" ? true : false;
-            IsSelectItalic = tag.TextFontStyle != "Normal" ? true : false;
+            IsSelectBold = tag.TextFontWeight != "Normal";
+            IsSelectItalic = tag.TextFontStyle != "Normal";
             ForegroundColorString = tag.TextColor;
             SelectForegroundOpacity = tag.TextOpacity;
 
