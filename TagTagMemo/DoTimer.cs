@@ -28,13 +28,13 @@ namespace TagTagMemo
 			else
 			{
 				// If the time has already passed, fire at once and mark it overdue.
-				dueTime = new TimeSpan(0, 0, 0, 0);
+				dueTime = TimeSpan.Zero;
 
 				isPastTimes = true;
 			}
 
 			// A zero period makes the timer fire only once, on a thread-pool thread.
-			TimeSpan period = new TimeSpan(0, 0, 0, 0);
+			TimeSpan period = TimeSpan.Zero;
 			System.Threading.TimerCallback timerDelegate = new System.Threading.TimerCallback(checkTime);
 
 			timer = new System.Threading.Timer(timerDelegate, null, dueTime, period);
@@ -43,7 +43,7 @@ namespace TagTagMemo
 		internal virtual void RemoveNotifyTime()
 		{
 			// Stop any pending firing before disposing.
-			timer.Change(-1, -1);
+			timer.Change(System.Threading.Timeout.Infinite, System.Threading.Timeout.Infinite);
 			timer.Dispose();
 		}
 

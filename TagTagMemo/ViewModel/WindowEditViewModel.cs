@@ -886,11 +886,11 @@ namespace TagTagMemo.ViewModel
 
             if (value < 128)
             {
-                cStandard = Color.FromRgb(255, 255, 255);
+                cStandard = Colors.White;
             }
             else
             {
-                cStandard = Color.FromRgb(0, 0, 0);
+                cStandard = Colors.Black;
             }
 
 
